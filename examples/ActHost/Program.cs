@@ -1,7 +1,7 @@
 // Plays the host's part: creates the stand-in application, loads the plug-in, logs on, makes a
 // contact current, opens the contact detail view in a window and runs the message loop. Once
 // the window shows, it moves to a second contact and saves it, so the console shows the
-// plug-in's messages.
+// plug-in's messages. When the window closes, the host shuts down and unloads the plug-in.
 using System;
 using System.Diagnostics;
 using System.Windows.Forms;
@@ -32,5 +32,7 @@ static class Program
             other.Update();
         };
         Application.Run(window);
+        app.Exit();
+        plugin.OnUnLoad();
     }
 }
