@@ -574,7 +574,7 @@ namespace CS_ACTXNet2006
 
                     if (ar == null)
                     {
-                        string schemaName = GetSchemaName("TBL_CONTACT", sField);
+                        string schemaName = GetSchemaName(sTable, sField);
                         ar = ACTAPP.ActFramework.Companies.GetCompanyFieldDescriptor(schemaName, true);
                     }
                     #endregion

@@ -258,7 +258,7 @@ namespace CS_ACTXNet2006
             SafeDebugWriteln("AddMemoFieldToTable " + sTable + "\r\n");
             try
             {
-                if (GetSchemaName(sTable, "PicRefs") == "")
+                if (FieldByDisplayName(sTable, "PicRefs") == null)
                     ACTAPP.ActFramework.Fields.CreateField(sTable, "PicRefs", FieldDataType.Memo, 0);
                 switch (sTable)
                 {
@@ -305,16 +305,24 @@ namespace CS_ACTXNet2006
             return me.ID.ToString();
         }
 
+        /// <summary> The field of sTable shown as sDisplayName, null when none </summary>
+        private DBFieldDescriptor FieldByDisplayName(string sTable, string sDisplayName)
+        {
+            foreach (DBFieldDescriptor fd in TableFields(sTable))
+            {
+                if (String.Compare(fd.DisplayName, sDisplayName, true) == 0)
+                    return fd;
+            }
+            return null;
+        }
+
         /// <summary> The schema name TABLE.COLUMN of the field shown as sDisplayName, "" when none </summary>
         public string GetSchemaName(string sTable, string sDisplayName)
         {
             SafeDebugWriteln("GetSchemaName " + sTable + ", " + sDisplayName + "\r\n");
-            foreach (DBFieldDescriptor fd in TableFields(sTable))
-            {
-                if (String.Compare(fd.DisplayName, sDisplayName, true) == 0)
-                    return fd.Name;
-            }
-            return "";
+            DBFieldDescriptor fd = FieldByDisplayName(sTable, sDisplayName);
+            if (fd == null) return "";
+            return fd.Name;
         }
 
         public string GetAppPath()
