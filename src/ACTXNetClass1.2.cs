@@ -159,7 +159,7 @@ namespace CS_ACTXNet2006
                         else
                         {
                             newHistory = ACTAPP.ActFramework.Histories.CreateHistory(aContact,
-                                                                                Guid.Empty, historyType, false, dt, dt, sFN, sText);
+                                                                                Guid.Empty, historyType, false, dt, dt, sText, sFN);
                         }
                         
                         if ((sRM_ID != null) && (sRM_ID.Length > 0)) aUser = MakeACTUser(sRM_ID);

@@ -225,7 +225,7 @@ namespace CS_ACTXNet2006
         //* 
         //* 
         //***************************************************************************
-        public string CreateOpportunityRecord(string sName, string sID, string sStatus, string sStage, string iProbability, string sCloseDate)
+        public string CreateOpportunityRecord(string sName, string sID, string sStatus, string sStage, int iProbability, string sCloseDate, int iPrivate)
         {
             SafeDebugWriteln("CreateOpp \r\n");
             string sOppID = "";
@@ -293,9 +293,25 @@ namespace CS_ACTXNet2006
 
                     }
                 }
+                oppACT = ACTAPP.ActFramework.Opportunities.CreateOpportunity(c);
                 if (oppACT != null)
                 {
-
+                    // An unknown or missing status keeps Open, an unknown stage takes the first.
+                    try
+                    {
+                        os = (OpportunityStatus)Enum.Parse(typeof(OpportunityStatus), sStatus, true);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    oppACT.Name = sName;
+                    oppACT.Status = os;
+                    oppACT.Stage = StageFromName(stgs, sStage);
+                    if (oppACT.Stage == null) oppACT.Stage = stgs[0];
+                    oppACT.Probability = iProbability;
+                    oppACT.EstimatedCloseDate = dt;
+                    oppACT.IsPrivate = (iPrivate != 0);
+                    oppACT.Update();
                 }
 
                 sOppID = oppACT.ID.ToString();

@@ -29,58 +29,40 @@ namespace CS_ACTXNet2006
         public string GetDBName()
         {
             SafeDebugWriteln("GetDBName \r\n");
-            try
-            {
-                return ACTAPP.ActFramework.Database.Name;
-            }
-            catch (Exception ex)
-            {
-                SafeDebugWriteln("EXCEPT GetDBName: " + ex.Message + "\r\n");
-                return "";
-            }
+            if (ACTAPP == null) return "";
+            return ACTAPP.ActFramework.Database.Name;
+        }
+
+        /// <summary> The logged-on user, null when none </summary>
+        private User LoggedOnUser()
+        {
+            if (ACTAPP == null) return null;
+            return ACTAPP.ActFramework.CurrentUser;
         }
 
         public string GetUserName()
         {
             SafeDebugWriteln("GetUserName \r\n");
-            try
-            {
-                return ACTAPP.ActFramework.CurrentUser.DisplayName;
-            }
-            catch (Exception ex)
-            {
-                SafeDebugWriteln("EXCEPT GetUserName: " + ex.Message + "\r\n");
-                return "";
-            }
+            User u = LoggedOnUser();
+            if (u == null) return "";
+            return u.DisplayName;
         }
 
         public string GetUserRole()
         {
             SafeDebugWriteln("GetUserRole \r\n");
-            try
-            {
-                return ACTAPP.ActFramework.CurrentUser.Role.Name;
-            }
-            catch (Exception ex)
-            {
-                SafeDebugWriteln("EXCEPT GetUserRole: " + ex.Message + "\r\n");
-                return "";
-            }
+            User u = LoggedOnUser();
+            if (u == null) return "";
+            return u.Role.Name;
         }
 
         /// <summary> The logged-on user's ID; sTable is not used </summary>
         public string GetCurrentUser(string sTable)
         {
             SafeDebugWriteln("GetCurrentUser \r\n");
-            try
-            {
-                return ACTAPP.ActFramework.CurrentUser.ID.ToString();
-            }
-            catch (Exception ex)
-            {
-                SafeDebugWriteln("EXCEPT GetCurrentUser: " + ex.Message + "\r\n");
-                return "";
-            }
+            User u = LoggedOnUser();
+            if (u == null) return "";
+            return u.ID.ToString();
         }
 
         public string GetACTVer()

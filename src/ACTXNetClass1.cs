@@ -829,6 +829,20 @@ namespace CS_ACTXNet2006
             string sName = "", sDisplayName = "", sAlias = "";
             object RecordField = null;
 
+            // The picture goes into the current contact's image field shown as sPicName.
+            if (C == null || sPicFN == null || !System.IO.File.Exists(sPicFN)) return 0;
+            try
+            {
+                cField = FieldByDisplayName("TBL_CONTACT", sPicName) as ContactFieldDescriptor;
+                if (cField == null || cField.ACTFieldType != Act.Framework.Database.FieldDataType.ACTImage) return 0;
+                cField.SetValue(C, Image.FromFile(sPicFN));
+                C.Update();
+                return 1;
+            }
+            catch (Exception ex)
+            {
+                SafeDebugWriteln("Except SetPictureData: " + ex.Message + "\r\n");
+            }
             return 0;
         }
 

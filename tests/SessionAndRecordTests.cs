@@ -13,7 +13,7 @@ namespace CS_ACTXNet2006.Tests
         {
             using (Host host = new Host())
             {
-                ACTXNetClass1 obj = host.Plugin;
+                _ACTNetObj obj = host.Plugin;
                 Assert.Equal("TestDB", obj.GetDBName());
                 Assert.Equal("Pat Owner", obj.GetUserName());
                 Assert.Equal("Administrator", obj.GetUserRole());
@@ -41,7 +41,7 @@ namespace CS_ACTXNet2006.Tests
         {
             using (Host host = new Host())
             {
-                ACTXNetClass1 obj = host.Plugin;
+                _ACTNetObj obj = host.Plugin;
                 string ann = obj.AddContactRecord("Ann Lee", 0);
                 Assert.Equal("Ann Lee", obj.GetContactData(ann, "TBL_CONTACT", "Contact"));
                 Assert.Equal("", obj.AddContactRecord("", 0));
@@ -81,7 +81,7 @@ namespace CS_ACTXNet2006.Tests
         {
             using (Host host = new Host())
             {
-                ACTXNetClass1 obj = host.Plugin;
+                _ACTNetObj obj = host.Plugin;
                 string ann = obj.AddContactRecord("Ann Lee", 0), bob = obj.AddContactRecord("Bob Lee", 0), cy = obj.AddContactRecord("Cy Ode", 0);
                 obj.SetContactData(ann, "TBL_CONTACT", "Phone", "9");
                 obj.SetContactData(bob, "TBL_CONTACT", "Phone", "10");
@@ -110,7 +110,7 @@ namespace CS_ACTXNet2006.Tests
         {
             using (Host host = new Host())
             {
-                ACTXNetClass1 obj = host.Plugin;
+                _ACTNetObj obj = host.Plugin;
                 obj.AddFieldToContactTable("TBL_CONTACT", "Shoe Size", (int)Act.Framework.Database.FieldDataType.Integer, 4);
                 obj.AddFieldToContactTable("TBL_CONTACT", "Shoe Size", (int)Act.Framework.Database.FieldDataType.Integer, 4);
                 Assert.Equal("TBL_CONTACT.SHOESIZE", obj.GetSchemaName("TBL_CONTACT", "Shoe Size"));
