@@ -71,8 +71,9 @@ namespace CS_ACTXNet2006.Tests
                 _ACTNetObj obj = host.Plugin;
                 string sam = host.NewContact("Sam Sample").ID.ToString();
                 Assert.Equal(0, obj.CreateActivityRecord("TBL_CONTACT", sam, "", "Call Sam", "about the offer", "", "2026-05-06 10:00", "2026-05-06 11:00", "", 1));
-                Assert.Equal(0, host.Plugin.CreateActivityRecord_simple("TBL_CONTACT", sam, "", "Send papers", "", "", "2026-05-07", null, "", 5));
+                Assert.Equal(0, host.Plugin.CreateActivityRecord_simple("TBL_CONTACT", sam, "", "Send papers", "", "/tmp/scan.JPG", "2026-05-07", null, "", 5));
                 Assert.Equal(2, obj.GetActivityCount("TBL_CONTACT", sam));
+                Assert.Equal("/tmp/scan.JPG", obj.GetActivityData("TBL_CONTACT", sam, "DOCS", 0));
                 Assert.Equal("Call Sam", obj.GetActivityData("TBL_CONTACT", sam, "Regarding", 0));
                 Assert.Equal("Call", obj.GetActivityData("TBL_CONTACT", sam, "Type", 0));
                 Assert.Equal("High", obj.GetActivityData("TBL_CONTACT", sam, "Priority", 0));

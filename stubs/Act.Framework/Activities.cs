@@ -34,7 +34,7 @@ namespace Act.Framework.Activities
 
         public Guid ActivityId => ID;
         public ContactList ActivityContacts { get; }
-        public ActivityType Type { get; internal set; }
+        internal ActivityType Type;
         public string TypeName => Type.Description;
         public string Regarding { get; set; } = "";
         public string Details { get; set; } = "";

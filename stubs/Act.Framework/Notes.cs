@@ -18,8 +18,7 @@ namespace Act.Framework.SupplementalFiles
     {
         /// <summary>The file's path as it was given.</summary>
         public string FileName { get; internal set; }
-        public string DisplayName { get; internal set; }
-        public AttachmentMate Mate { get; internal set; }
+        internal AttachmentMate Mate;
         public string FileType => Mate.ToString();
         /// <summary>The extension without its dot.</summary>
         public string FileExtension => Path.GetExtension(FileName).TrimStart('.');
@@ -28,7 +27,7 @@ namespace Act.Framework.SupplementalFiles
     public class SupplementalFileManager
     {
         public Attachment CreateAttachment(AttachmentMate mate, string fileName, string displayName, bool copyFile) =>
-            new Attachment { Mate = mate, FileName = fileName, DisplayName = displayName };
+            new Attachment { Mate = mate, FileName = fileName };
     }
 }
 
@@ -48,7 +47,6 @@ namespace Act.Framework.Notes
         internal Note(ActFramework framework) : base(framework) { }
         internal MutableEntity[] Owners;
 
-        public NoteType NoteType { get; internal set; }
         public string Text { get; set; }
         public DateTime DisplayDate { get; set; }
         public DateTime CreateDate { get; } = DateTime.Now;
@@ -75,7 +73,7 @@ namespace Act.Framework.Notes
         {
             Note note = new Note(framework)
             {
-                Owners = owners, NoteType = type, Text = text, DisplayDate = date, IsPrivate = isPrivate,
+                Owners = owners, Text = text, DisplayDate = date, IsPrivate = isPrivate,
                 Attachment = attachment, ManageUserID = framework.CurrentUser?.ID ?? Guid.Empty
             };
             note.Update();
@@ -104,8 +102,6 @@ namespace Act.Framework.Histories
         public string Regarding { get; set; }
         public string Details { get; set; }
         public DateTime StartTime { get; set; }
-        public DateTime EndTime { get; set; }
-        public DateTime CreateDate { get; } = DateTime.Now;
         public bool IsPrivate { get; set; }
         public Attachment Attachment { get; set; }
         public Guid ManageUserID { get; set; }
@@ -132,7 +128,7 @@ namespace Act.Framework.Histories
                 if (list != null) owners = owners.Concat(list.Cast<MutableEntity>());
             History history = new History(framework)
             {
-                Owners = owners.ToArray(), HistoryType = type, IsPrivate = isPrivate, StartTime = start, EndTime = end,
+                Owners = owners.ToArray(), HistoryType = type, IsPrivate = isPrivate, StartTime = start,
                 Regarding = regarding, Details = details, Attachment = attachment, ManageUserID = framework.CurrentUser?.ID ?? Guid.Empty
             };
             history.Update();

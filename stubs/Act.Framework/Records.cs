@@ -148,7 +148,6 @@ namespace Act.Framework.Opportunities
 
     public class Process
     {
-        public string Name { get; internal set; }
         public Stage[] Stages { get; internal set; }
     }
 
@@ -157,7 +156,7 @@ namespace Act.Framework.Opportunities
     {
         public Process[] Processes { get; } =
         {
-            new Process { Name = "Sales", Stages = new[] { "Prospect", "Proposal", "Negotiation", "Closing" }
+            new Process { Stages = new[] { "Prospect", "Proposal", "Negotiation", "Closing" }
                 .Select(s => new Stage { Name = s }).ToArray() }
         };
     }
@@ -201,13 +200,12 @@ namespace Act.Framework.Roles
     {
         public Role(string name) { Name = name; }
         public string Name { get; }
-        public override string ToString() => Name;
     }
 }
 
 namespace Act.Framework.Users
 {
-    public enum Status { Current, Inactive }
+    public enum Status { Current }
 
     public class User
     {
