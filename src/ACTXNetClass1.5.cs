@@ -304,13 +304,16 @@ namespace CS_ACTXNet2006
             try
             {
                 List<string> found = new List<string>();
+                List<DBFieldDescriptor> fields = new List<DBFieldDescriptor>();
+                foreach (string[] crit in QueryCriteria)
+                    fields.Add(FieldByDisplayName(sTable, crit[0]));
                 foreach (MutableEntity me in TableRecords(sTable))
                 {
                     bool bMatch = !bNarrow || QueryResult.Contains(me.ID.ToString());
-                    foreach (string[] crit in QueryCriteria)
+                    for (int i = 0; i < QueryCriteria.Count; i++)
                     {
-                        DBFieldDescriptor fd = FieldByDisplayName(sTable, crit[0]);
-                        bMatch = bMatch && fd != null && MeetsCriterion(Convert.ToString(fd.GetValue(me)), crit[1], crit[2]);
+                        bMatch = bMatch && fields[i] != null &&
+                            MeetsCriterion(Convert.ToString(fields[i].GetValue(me)), QueryCriteria[i][1], QueryCriteria[i][2]);
                     }
                     if (bMatch) found.Add(me.ID.ToString());
                 }
