@@ -323,7 +323,7 @@ namespace CS_ACTXNet2006
             if (ACTAPPState == null)
                 return null;
             
-            if (sID == null)
+            if ((sID == null)||(sID.Length <= 0))
             {
                 aCompany = ACTAPPState.CurrentCompany;
                 sID = aCompany.ID.ToString();
@@ -358,7 +358,7 @@ namespace CS_ACTXNet2006
             if (ACTAPPState == null)
                 return null;
             
-            if (sID == null)
+            if ((sID == null)||(sID.Length <= 0))
             {
                 aGroup = ACTAPPState.CurrentGroup;
                 sID = aGroup.ID.ToString();
@@ -400,7 +400,7 @@ namespace CS_ACTXNet2006
             if (ACTAPPState == null)
                 return -1;
             
-            if (sID == null)
+            if ((sID == null)||(sID.Length <= 0))
             {
                 aGroup = ACTAPPState.CurrentGroup;
                 sID = aGroup.ID.ToString();

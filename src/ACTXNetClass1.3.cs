@@ -62,10 +62,10 @@ namespace CS_ACTXNet2006
                         try
                         {
                             r[0] = ACTAPP.ActFramework.CurrentUser.Role;
-                            // The new user takes the contact's full name, an empty password, the
-                            // current user's role and Current status. Any exception from
-                            // CreateUser is swallowed and leaves usrACT null.
-                            usrACT = (User)ACTAPP.ActFramework.Users.CreateUser(c.FullName, "", r[0], c, s, false, false);
+                            // The new user takes the contact's full name, a random password that
+                            // no one is told, the current user's role and Current status. Any
+                            // exception from CreateUser is swallowed and leaves usrACT null.
+                            usrACT = (User)ACTAPP.ActFramework.Users.CreateUser(c.FullName, Guid.NewGuid().ToString(), r[0], c, s, false, false);
                         }
                         catch (Exception)
                         {
@@ -356,11 +356,11 @@ namespace CS_ACTXNet2006
 
             switch (sTable)
             {
-                // Only a null sID falls back to the current company. Any other value must be a
-                // Guid string, or new Guid throws, and that exception is not caught here.
+                // A null or empty sID falls back to the current company. Any other value must be
+                // a Guid string, or new Guid throws, and that exception is not caught here.
                 case "TBL_COMPANY"  :
                     Company cpy = null;
-                    if (sID == null)
+                    if (sID == null || sID.Length <= 0)
                     {
                         cpy = ACTAPPState.CurrentCompany;
                         sID = cpy.ID.ToString();
@@ -382,7 +382,7 @@ namespace CS_ACTXNet2006
                 // The group branch follows the same rules as the company branch.
                 case "TBL_GROUP"    :
                     Group g = null;
-                    if (sID == null)
+                    if (sID == null || sID.Length <= 0)
                     {
                         g = ACTAPPState.CurrentGroup;
                         sID = g.ID.ToString();
@@ -461,7 +461,7 @@ namespace CS_ACTXNet2006
                 {
                     case "TBL_COMPANY"  :
                         Company cpy = null;
-                        if (sID == null)
+                        if (sID == null || sID.Length <= 0)
                         {
                             cpy = ACTAPPState.CurrentCompany;
                             sID = cpy.ID.ToString();
@@ -481,7 +481,7 @@ namespace CS_ACTXNet2006
                         break;
                     case "TBL_GROUP"    :
                         Group g = null;
-                        if (sID == null)
+                        if (sID == null || sID.Length <= 0)
                         {
                             g = ACTAPPState.CurrentGroup;
                             sID = g.ID.ToString();
@@ -601,7 +601,7 @@ namespace CS_ACTXNet2006
                 case "Accessor Name"        : retStr = act1.AccessorName.ToString(); break;
                 case "Banner Color"         : retStr = act1.BannerColor.ToString(); break;
                 case "Calendar Access Level": retStr = act1.CalendarAccessLevel.ToString(); break;
-                case "Attachment"           : retStr = act1.Attachment.FileName; break;
+                case "Attachment"           : retStr = (act1.Attachment != null) ? act1.Attachment.FileName : ""; break;
                 case "Invitation Status"    : retStr = act1.InvitationStatus.ToString(); break;
                 case "Alarm Cleared":    retStr = act1.IsAlarmCleared.ToString(); break;
 

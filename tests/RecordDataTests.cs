@@ -89,6 +89,12 @@ namespace CS_ACTXNet2006.Tests
                 Assert.Equal("Intro, Follow-up", obj.GetActivitySeriesNames());
                 Assert.Equal(0, obj.CreateActivityRecord("TBL_CONTACT", sam, "", "NEWSERIES", "", "series.txt", null, null, "Intro", 0));
                 Assert.Equal(2, obj.GetActivityCount("TBL_CONTACT", sam));
+                Assert.Equal("", obj.GetActivityData("TBL_CONTACT", sam, "Attachment", 0));
+
+                // A record manager ID that is no user's makes a user of that contact, who cannot log on with no password.
+                Assert.Equal(0, obj.CreateActivityRecord("TBL_CONTACT", sam, "", "Meet", "", "", null, null, sam, 0));
+                Assert.Contains(host.App.ActFramework.Users.Users, u => u.DisplayName == "Sam Sample");
+                Assert.False(host.App.LogOn("Sam Sample", ""));
             }
         }
 

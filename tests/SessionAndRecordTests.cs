@@ -56,6 +56,10 @@ namespace CS_ACTXNet2006.Tests
 
                 string group = obj.AddGroupRecord("Friends", 0);
                 Assert.Equal("Friends", obj.GetContactData(group, "TBL_GROUP", "NAME"));
+                host.App.ApplicationState.CurrentCompany = east;
+                Assert.Equal(east.ID, host.Plugin.CompanyFromID("").ID);
+                host.App.ApplicationState.CurrentGroup = host.App.ActFramework.Groups.GetGroupsByID(null, new[] { new System.Guid(group) })[0];
+                Assert.Equal(group, host.Plugin.GroupFromID("").ID.ToString());
 
                 obj.SetContactData(ann, "TBL_CONTACT", "First Name", "Ann");
                 Assert.Equal(1, obj.CookSalutations(0, 1, ""));

@@ -214,6 +214,7 @@ namespace Act.Framework.Users
         public string DisplayName { get; internal set; }
         public Role Role { get; internal set; }
         public Status Status { get; internal set; }
+        internal string Password { get; set; }
     }
 
     public class UserManager
@@ -226,7 +227,7 @@ namespace Act.Framework.Users
         public object CreateUser(string name, string password, Role role, Contact contact, Status status, bool canSync, bool mustChangePassword)
         {
             if (users.Any(u => u.DisplayName == name)) throw new ArgumentException("A user named " + name + " exists");
-            User user = new User { ID = contact?.ID ?? Guid.NewGuid(), DisplayName = name, Role = role, Status = status };
+            User user = new User { ID = contact?.ID ?? Guid.NewGuid(), DisplayName = name, Role = role, Status = status, Password = password };
             users.Add(user);
             return user;
         }

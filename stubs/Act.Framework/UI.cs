@@ -7,6 +7,7 @@ using Act.Framework;
 using Act.Framework.Companies;
 using Act.Framework.Contacts;
 using Act.Framework.Groups;
+using Act.Framework.Users;
 
 namespace Act.UI
 {
@@ -94,11 +95,17 @@ namespace Act.UI
         public event ViewEventHandler ViewLoaded, ViewUnloaded;
 
         /// <summary>Host side: logs the database's user on.</summary>
-        public void LogOn()
+        public void LogOn() => LogOn(userNameToLogOn, "");
+
+        /// <summary>Host side: logs userName on when password is that user's; false when it is not.</summary>
+        public bool LogOn(string userName, string password)
         {
-            ActFramework.CurrentUser = Array.Find(ActFramework.Users.Users, u => u.DisplayName == userNameToLogOn);
+            User user = Array.Find(ActFramework.Users.Users, u => u.DisplayName == userName && u.Password == password);
+            if (user == null) return false;
+            ActFramework.CurrentUser = user;
             DatabaseChanged?.Invoke(this, EventArgs.Empty);
             AfterLogon?.Invoke(this, EventArgs.Empty);
+            return true;
         }
 
         /// <summary>Host side: closes the shown view and opens viewName, e.g. "Act.UI.IContactDetailView".</summary>
