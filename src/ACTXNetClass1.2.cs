@@ -766,6 +766,7 @@ namespace CS_ACTXNet2006
                     }
                     catch(System.Exception)
                     {
+                        result = "";
                     }
                     return result;
                 }

@@ -91,10 +91,9 @@ namespace CS_ACTXNet2006
                         ACTTabControl.Controls.Remove(tp);
                 }
             }
-            // This loop removes items from ACTTabControl.Controls while it enumerates that same
-            // collection. When more than one page matches, the collection changes during
-            // enumeration.
-            foreach (Control ctl in ACTTabControl.Controls)
+            // This loop enumerates a copy of ACTTabControl.Controls, so removing one matching page
+            // does not skip the next.
+            foreach (Control ctl in new System.Collections.ArrayList(ACTTabControl.Controls))
             {
                 if ((ctl is TabPage) && (ctl.Text == sTabCaption))
                 {
@@ -108,8 +107,8 @@ namespace CS_ACTXNet2006
         /// Attaches sDocFN to the current company, group or contact, depending on sTable; any other
         /// value of sTable is treated as TBL_CONTACT. When sDisplay is "PARefs", the file name is
         /// appended with a ';' separator to a memo field instead of being stored as a file
-        /// attachment with a NoteFile history. Every exception is swallowed, so the caller gets no
-        /// signal that the attach failed.
+        /// attachment with a NoteFile history. An exception reaches the caller, so a failed attach
+        /// is seen there.
         /// </summary>
         public void AddDocToDocumentTab(string sDocFN, string sDisplay, string sTable)
         {
@@ -130,7 +129,7 @@ namespace CS_ACTXNet2006
 
             // All three current records are read up front, but only the one that matches sTable is
             // used. The branch that runs dereferences its record without a null check, so a
-            // missing current record throws and the catch below swallows it.
+            // missing current record throws, and the catch below hands that on to the caller.
             Contact aContact = ACTAPPState.CurrentContact;
             Group aGroup = ACTAPPState.CurrentGroup;
             GroupList Gl = null;
@@ -181,10 +180,9 @@ namespace CS_ACTXNet2006
                             dateType = fieldO.ACTFieldType;
 
                             currentValue = fieldO.GetValue(aCompany) as string;
-                            // Unlike the contact branch, this does not check for an empty value. A
-                            // field holding "" becomes ";file", and a null value also gives
-                            // ";file", because concatenating null yields an empty string.
-                            currentValue = currentValue + ";" + sDocFN;
+                            // An empty or unset field takes the bare file name, a filled one is
+                            // extended, as in the contact branch.
+                            currentValue = string.IsNullOrEmpty(currentValue) ? sDocFN : currentValue + ";" + sDocFN;
                             fieldO.SetValue(aCompany, currentValue);
                         }
                         else
@@ -228,7 +226,7 @@ namespace CS_ACTXNet2006
                             dateType = fieldG.ACTFieldType;
 
                             currentValue = fieldG.GetValue(aGroup) as string;
-                            currentValue = currentValue + ";" + sDocFN;
+                            currentValue = string.IsNullOrEmpty(currentValue) ? sDocFN : currentValue + ";" + sDocFN;
                             fieldG.SetValue(aGroup, currentValue);
                         }
                         else
@@ -284,10 +282,9 @@ namespace CS_ACTXNet2006
                             dateType = fieldC.ACTFieldType; 
 
                             currentValue = fieldC.GetValue(aContact) as string;
-                            // An empty field takes the bare file name, and a filled one is
-                            // extended, e.g. "a.doc" becomes "a.doc;b.doc". A null value is not
-                            // equal to "", so null produces ";b.doc".
-                            if (currentValue == "")
+                            // An empty or unset field takes the bare file name, and a filled one
+                            // is extended, e.g. "a.doc" becomes "a.doc;b.doc".
+                            if (string.IsNullOrEmpty(currentValue))
                                 currentValue = sDocFN;
                             else
                                 currentValue = currentValue + ";" + sDocFN;
@@ -310,6 +307,7 @@ namespace CS_ACTXNet2006
             }
             catch (Exception ex)
             {
+                throw;
             }
       
         }
@@ -552,8 +550,8 @@ namespace CS_ACTXNet2006
 
         /// <summary>
         /// Sends NewHistory with the first linked contact and the history ID, then a ContactUpdated
-        /// for the current contact. A history with no contacts throws on ContactList[0], and the
-        /// empty catch drops both messages.
+        /// for the current contact. A history with no contacts sends NewHistory with an empty
+        /// contact ID.
         /// </summary>
         private void HistroyCompleted(Act.Framework.Histories.History history)
         {
@@ -561,7 +559,7 @@ namespace CS_ACTXNet2006
             {
                 // Retrieve the histories first contact's
                 // identification number String instance.
-                String contactId = history.ContactList[0].ID.ToString();
+                String contactId = (history.ContactList.Count > 0) ? history.ContactList[0].ID.ToString() : "";
 
                 // Retrieve the history's identification number String instance.
                 String historyId = history.ID.ToString();
@@ -678,9 +676,8 @@ namespace CS_ACTXNet2006
             // this point. The current contact is therefore also looked up again by ID.
             if (sID != null)
             {
-                // A malformed sID throws FormatException here, outside the try block, so the
-                // exception reaches the caller.
-                Tips[0] = new Guid(sID);
+                // A malformed sID returns -1.
+                if (!Guid.TryParse(sID, out Tips[0])) return -1;
                 cCl = ACTAPP.ActFramework.Contacts.GetContactsByID(null, Tips);
                 if (cCl.Count > 0)
                     C = cCl[0];
@@ -762,9 +759,8 @@ namespace CS_ACTXNet2006
                             cField.SetValue(C, smallDateTime);
                             break;
                         case Act.Framework.Database.FieldDataType.DateTime:
-                            // RecordValue holds sValue, so it is null only when sValue is null. An
-                            // empty string still goes to Convert.ToDateTime and fails.
-                            if (RecordValue == null)
+                            // A null or empty sValue clears the field.
+                            if (string.IsNullOrEmpty(RecordValue as string))
                                 cField.SetValue(C, "");
                             else
                             {
@@ -773,7 +769,7 @@ namespace CS_ACTXNet2006
                             }
                             break;
                         case Act.Framework.Database.FieldDataType.Date:
-                            if (RecordValue == null)
+                            if (string.IsNullOrEmpty(RecordValue as string))
                                 cField.SetValue(C, "");
                             else
                             {
@@ -790,10 +786,9 @@ namespace CS_ACTXNet2006
                                 cField.SetValue(C, null);
                             else
                             {
-                                // For image fields, sValue is treated as a file path.
-                                // Image.FromFile keeps the file locked while the Image object is
-                                // alive.
-                                Image image = Image.FromFile(RecordValue as string);
+                                // For image fields, sValue is treated as a file path. The image
+                                // is read from the file's bytes, so the file is not kept locked.
+                                Image image = Image.FromStream(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(RecordValue as string)));
                                 cField.SetValue(C, image);
                             }
                             break;
@@ -835,7 +830,7 @@ namespace CS_ACTXNet2006
             {
                 cField = FieldByDisplayName("TBL_CONTACT", sPicName) as ContactFieldDescriptor;
                 if (cField == null || cField.ACTFieldType != Act.Framework.Database.FieldDataType.ACTImage) return 0;
-                cField.SetValue(C, Image.FromFile(sPicFN));
+                cField.SetValue(C, Image.FromStream(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(sPicFN))));
                 C.Update();
                 return 1;
             }
@@ -849,8 +844,8 @@ namespace CS_ACTXNet2006
         /// <summary>
         /// Creates a note on the current company or group, or on a contact chosen by sID,
         /// defaulting to the current contact, and attaches sFN when it is given. The return is 0
-        /// when the plug-in is not loaded, when ACTAPP is null, or when the contact is not found;
-        /// otherwise it returns 1, even if an exception was swallowed.
+        /// when the plug-in is not loaded, when ACTAPP is null, when the contact is not found, or
+        /// when a step throws; otherwise it returns 1.
         /// </summary>
         public int AddNote(string sTable, string sDate, string sText, string sFN, string sID, string sRM_ID)
         {
@@ -904,9 +899,7 @@ namespace CS_ACTXNet2006
                     case "TBL_COMPANY":
                         id = ACTAPP.ApplicationState.CurrentCompany.ID;
                         Act.Framework.Companies.Company company = ACTAPP.ApplicationState.CurrentCompany;
-                        // Company notes always use DateTime.Now and ignore sDate. The group and
-                        // contact notes use the parsed date.
-                        n = ACTAPP.ActFramework.Notes.CreateNote(noteType, sText, DateTime.Now, false, company);
+                        n = ACTAPP.ActFramework.Notes.CreateNote(noteType, sText, att, false, company);
                         if (a != null) n.Attachment = a;
                         break;
                     case "TBL_GROUP":
@@ -957,6 +950,7 @@ namespace CS_ACTXNet2006
             }
             catch
             {
+                return 0;
             }
             SafeDebugWriteln("AddNote return() " + "\r\n");
             return 1;
