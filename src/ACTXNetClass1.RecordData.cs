@@ -417,7 +417,7 @@ namespace CS_ACTXNet2006
             else
                 aGroup = ACTAPPState.CurrentGroup;
             
-            // 001a - Handle special core fields here
+            // Handle special core fields here
             if (sField == "AppendContact")
             {
                 try
@@ -532,7 +532,7 @@ namespace CS_ACTXNet2006
                 aCompany = ACTAPPState.CurrentCompany;
             }
             
-            // 001a - handle special core fields here
+            // handle special core fields here
             if (sField == "AppendContact")
             {
                 try
@@ -562,7 +562,7 @@ namespace CS_ACTXNet2006
                 // a field through its schema name instead.
                 try
                 {
-                    #region  +++ 003 reinstated fallback +++
+                    #region  fall back to the schema name
                     try
                     {
                         ar = ACTAPP.ActFramework.Companies.GetCompanyFieldDescriptor(n as string, true);
@@ -719,7 +719,7 @@ namespace CS_ACTXNet2006
             }
             try
             {
-                // 001a - Handle special core fields here
+                // Handle special core fields here
                 if (sField == "UniqueID")
                 {
                     return aContact.ID.ToString();
