@@ -50,12 +50,12 @@ namespace CS_ACTXNet2006
             // returned.
             if (usrACT == null)
             {
-                string ssID = "";
+                string sFullName = "";
                 Contact c = ContactFromID(sID);
                 if (c != null)
                 {
-                    ssID = c.FullName;
-                    if (ssID != null && ssID.Length > 0 )
+                    sFullName = c.FullName;
+                    if (sFullName != null && sFullName.Length > 0 )
                     {
                         Role[] r = new Role[1];
                         Status s = Status.Current; 
@@ -110,31 +110,31 @@ namespace CS_ACTXNet2006
                     {
                         OpportunityManager opps = ACTAPP.ActFramework.Opportunities;
 
-                        System.Reflection.MethodInfo gccInfo = null;
+                        System.Reflection.MethodInfo methodInfo = null;
                         if (sMethodName  == "GetContactOpportunities" ) 
                         {
                             // This is the overload taking (SortCriteria[], Contact, bool). Any
                             // other method name is looked up with (Guid, SortCriteria[],
                             // IFilterCriteria[]).
-                            gccInfo = t.GetMethod(sMethodName,new Type[] {typeof(SortCriteria[]), typeof(Contact), typeof(bool)});
+                            methodInfo = t.GetMethod(sMethodName,new Type[] {typeof(SortCriteria[]), typeof(Contact), typeof(bool)});
                         }
                         else
                         {
-                            gccInfo = t.GetMethod(sMethodName,new Type[] {typeof(System.Guid), typeof(SortCriteria[]), typeof(IFilterCriteria[])});
+                            methodInfo = t.GetMethod(sMethodName,new Type[] {typeof(System.Guid), typeof(SortCriteria[]), typeof(IFilterCriteria[])});
                         }
 
-                        if ( gccInfo != null ) 
+                        if ( methodInfo != null ) 
                         {
                             if (sMethodName  == "GetContactOpportunities" ) 
                             {
                                 // The call passes null sort criteria and false for the flag.
-                                oppsFound = gccInfo.Invoke(opps, new object[] { null, contact, false}) as OpportunityList; 
+                                oppsFound = methodInfo.Invoke(opps, new object[] { null, contact, false}) as OpportunityList; 
                             }
                             else
                             {
                                 // The other overload is called with the contact's ID and no sort
                                 // or filter.
-                                oppsFound = gccInfo.Invoke(opps, new object[] { contact.ID, null, null }) as OpportunityList; 
+                                oppsFound = methodInfo.Invoke(opps, new object[] { contact.ID, null, null }) as OpportunityList; 
                             }
                         }
                      }
@@ -179,25 +179,25 @@ namespace CS_ACTXNet2006
                         {
                             OpportunityManager opps = ACTAPP.ActFramework.Opportunities;
 
-                            System.Reflection.MethodInfo gccInfo = null;
+                            System.Reflection.MethodInfo methodInfo = null;
                             if (sMethodName  == "GetContactOpportunities" ) 
                             {
-                                gccInfo = t.GetMethod(sMethodName,new Type[] {typeof(SortCriteria[]), typeof(Contact), typeof(bool)});
+                                methodInfo = t.GetMethod(sMethodName,new Type[] {typeof(SortCriteria[]), typeof(Contact), typeof(bool)});
                             }
                             else
                             {
-                                gccInfo = t.GetMethod(sMethodName,new Type[] {typeof(System.Guid), typeof(SortCriteria[]), typeof(IFilterCriteria[])});
+                                methodInfo = t.GetMethod(sMethodName,new Type[] {typeof(System.Guid), typeof(SortCriteria[]), typeof(IFilterCriteria[])});
                             }
 
-                            if ( gccInfo != null ) 
+                            if ( methodInfo != null ) 
                             {
                                 if (sMethodName  == "GetContactOpportunities" ) 
                                 {
-                                    oppsFound = gccInfo.Invoke(opps, new object[] { null, contact, false}) as OpportunityList; 
+                                    oppsFound = methodInfo.Invoke(opps, new object[] { null, contact, false}) as OpportunityList; 
                                 }
                                 else
                                 {
-                                    oppsFound = gccInfo.Invoke(opps, new object[] { contact.ID, null, null }) as OpportunityList; 
+                                    oppsFound = methodInfo.Invoke(opps, new object[] { contact.ID, null, null }) as OpportunityList; 
                                 }
                             }
                         }
@@ -651,17 +651,17 @@ namespace CS_ACTXNet2006
                 sActivityFN = sFN;
                 ActivitySeriesDlg actD = new ActivitySeriesDlg();
  
-                ActivitySeriesList router = ACTAPP.ActFramework.ActivitySeries.GetActivitySeriesTemplates();
-                actD.listBox1.DataSource = router;
-                ActivitySeries rt = null;
+                ActivitySeriesList series = ACTAPP.ActFramework.ActivitySeries.GetActivitySeriesTemplates();
+                actD.listBox1.DataSource = series;
+                ActivitySeries serie = null;
                 bool bFound = false;
-                System.Collections.IEnumerator rtEnum = router.GetEnumerator();
-                while (rtEnum.MoveNext())
+                System.Collections.IEnumerator serieEnum = series.GetEnumerator();
+                while (serieEnum.MoveNext())
                 {
-                    rt = rtEnum.Current as ActivitySeries;
+                    serie = serieEnum.Current as ActivitySeries;
                     // An empty or null sRM_ID matches the first template. Otherwise the template
                     // name must equal sRM_ID exactly, including case.
-                    if (sRM_ID == rt.Name || (sRM_ID == null || sRM_ID.Length <= 0) )
+                    if (sRM_ID == serie.Name || (sRM_ID == null || sRM_ID.Length <= 0) )
                     {
                         bFound = true ;
                         break;

@@ -11,7 +11,7 @@ namespace CS_ACTXNet2006
             // return codes are ignored
             int rc;
             rc = 0;
-            Object metadatatype;
+            Object recordID;
             Act.Framework.Users.User aUser = null;
             
             Act.Framework.Contacts.ContactList aContactList = null;
@@ -180,7 +180,7 @@ namespace CS_ACTXNet2006
         
         public int AddHistoryx(string sTable, string sDate, string sText, string sFN, string sID)
         {
-            Object metadatatype;
+            Object recordID;
             Act.Framework.Contacts.ContactList aContactList = null;
             Act.Framework.Contacts.Contact aContact;
             Act.Framework.Companies.Company aCompany;
@@ -228,11 +228,11 @@ namespace CS_ACTXNet2006
                 {
                     
                     case "TBL_COMPANY":
-                        metadatatype = ACTAPP.ApplicationState.CurrentCompany.ID;
+                        recordID = ACTAPP.ApplicationState.CurrentCompany.ID;
                         aCompany = ACTAPP.ApplicationState.CurrentCompany;
                         break;
                     case "TBL_GROUP":
-                        metadatatype = ACTAPP.ApplicationState.CurrentGroup.ID;
+                        recordID = ACTAPP.ApplicationState.CurrentGroup.ID;
                         aGroup = ACTAPP.ApplicationState.CurrentGroup;
                         break;
                     default:
@@ -383,7 +383,7 @@ namespace CS_ACTXNet2006
         {
             SafeDebugWriteln("SetGrpData \r\n");
             
-            Act.Framework.Groups.GroupFieldDescriptor ar;
+            Act.Framework.Groups.GroupFieldDescriptor gfd;
             Act.Framework.Groups.Group aGroup;
             Guid[] anIDArray = new Guid[1];
             Act.Framework.Groups.GroupList gl;
@@ -442,32 +442,32 @@ namespace CS_ACTXNet2006
             
             try
             {
-                ar = ACTAPP.ActFramework.Groups.GetGroupFieldDescriptor(n as string);
+                gfd = ACTAPP.ActFramework.Groups.GetGroupFieldDescriptor(n as string);
                 
-                switch (ar.ACTFieldType)
+                switch (gfd.ACTFieldType)
                 {
                     case Act.Framework.Database.FieldDataType.MonetaryNumber:
                         _d = System.Convert.ToDecimal(o);
-                        ar.SetValue(aGroup, _d);
+                        gfd.SetValue(aGroup, _d);
                         break;
                     case Act.Framework.Database.FieldDataType.IntegerNumber:
                         _i = System.Convert.ToInt32(o);
-                        ar.SetValue(aGroup, _i);
+                        gfd.SetValue(aGroup, _i);
                         break;
                     case Act.Framework.Database.FieldDataType.NormalDate:
                         _dt = System.Convert.ToDateTime(o);
-                        ar.SetValue(aGroup, _dt);
+                        gfd.SetValue(aGroup, _dt);
                         break;
                     case Act.Framework.Database.FieldDataType.DateTime:
                         _dt = System.Convert.ToDateTime(o);
-                        ar.SetValue(aGroup, _dt);
+                        gfd.SetValue(aGroup, _dt);
                         break;
                     case Act.Framework.Database.FieldDataType.Timestamp:
                         _dt = System.Convert.ToDateTime(o);
-                        ar.SetValue(aGroup, _dt);
+                        gfd.SetValue(aGroup, _dt);
                         break;
                     default:
-                        ar.SetValue(aGroup, o);
+                        gfd.SetValue(aGroup, o);
                         break;
                 }
 
@@ -483,7 +483,7 @@ namespace CS_ACTXNet2006
         public int SetCompanyData(string sID, string sTable, string sField, string sValue)
         {
             SafeDebugWriteln("SetCmpDataX " + sField + ", " + sValue + "\r\n");
-            Act.Framework.Companies.CompanyFieldDescriptor ar = null;
+            Act.Framework.Companies.CompanyFieldDescriptor cfd = null;
             Act.Framework.Companies.Company aCompany = null;
             Guid[] anIDArray = new Guid[1];
             Act.Framework.Companies.CompanyList cl = null;
@@ -565,55 +565,55 @@ namespace CS_ACTXNet2006
                     #region  fall back to the schema name
                     try
                     {
-                        ar = ACTAPP.ActFramework.Companies.GetCompanyFieldDescriptor(n as string, true);
+                        cfd = ACTAPP.ActFramework.Companies.GetCompanyFieldDescriptor(n as string, true);
                     }
                     catch
                     {
-                        ar = null;
+                        cfd = null;
                     }
 
-                    if (ar == null)
+                    if (cfd == null)
                     {
                         string schemaName = GetSchemaName(sTable, sField);
-                        ar = ACTAPP.ActFramework.Companies.GetCompanyFieldDescriptor(schemaName, true);
+                        cfd = ACTAPP.ActFramework.Companies.GetCompanyFieldDescriptor(schemaName, true);
                     }
                     #endregion
                     
-                    switch (ar.ACTFieldType)
+                    switch (cfd.ACTFieldType)
                     {
                         case Act.Framework.Database.FieldDataType.MonetaryNumber:
                             decimal _d;
                             _d = System.Convert.ToDecimal(o);
-                            ar.SetValue(aCompany, _d);
+                            cfd.SetValue(aCompany, _d);
                             break;
                         case Act.Framework.Database.FieldDataType.IntegerNumber:
                             int _i;
                             _i = System.Convert.ToInt32(o);
-                            ar.SetValue(aCompany, _i);
+                            cfd.SetValue(aCompany, _i);
                             break;
                         case Act.Framework.Database.FieldDataType.NormalDate:
                             DateTime _dt;
                             _dt = System.Convert.ToDateTime(o);
-                            ar.SetValue(aCompany, _dt);
+                            cfd.SetValue(aCompany, _dt);
                             break;
                         case Act.Framework.Database.FieldDataType.DateTime:
                             _dt = System.Convert.ToDateTime(o);
-                            ar.SetValue(aCompany, _dt);
+                            cfd.SetValue(aCompany, _dt);
                             break;
                         case Act.Framework.Database.FieldDataType.Timestamp:
                             DateTime _date;
                             _date = DateTime.Now;
                             if (o != null)
                                 _date = System.Convert.ToDateTime(o);
-                            ar.SetValue(aCompany, _date);
+                            cfd.SetValue(aCompany, _date);
                             break;
                         case Act.Framework.Database.FieldDataType.MultilineText:
                             string _s;
                             _s = System.Convert.ToString(o);
-                            ar.SetValue(aCompany, _s);
+                            cfd.SetValue(aCompany, _s);
                             break;
                         default:
-                            ar.SetValue(aCompany, o);
+                            cfd.SetValue(aCompany, o);
                             break;
                     }
                     aCompany.Update();
@@ -725,35 +725,35 @@ namespace CS_ACTXNet2006
                     return aContact.ID.ToString();
                 }
                 
-                Act.Framework.ComponentModel.DBFieldDescriptor ar = null;
+                Act.Framework.ComponentModel.DBFieldDescriptor fd = null;
                 
                 try
                 {	// try to use only the native name to start with
-                    ar = ACTAPP.ActFramework.Contacts.GetContactFieldDescriptor(n as string, true);
+                    fd = ACTAPP.ActFramework.Contacts.GetContactFieldDescriptor(n as string, true);
                 }
                 catch
                 {
-                    ar = null;
+                    fd = null;
                 }
                 
-                if (ar == null)
+                if (fd == null)
                 {	// if we couldn't use the native name, then use the converted one
                     string schemaName = GetSchemaName("TBL_CONTACT", sField);
-                    ar = ACTAPP.ActFramework.Contacts.GetContactFieldDescriptor(schemaName, true);
+                    fd = ACTAPP.ActFramework.Contacts.GetContactFieldDescriptor(schemaName, true);
                 }
                 
-                if (ar.ACTFieldType == Act.Framework.Database.FieldDataType.Image)
+                if (fd.ACTFieldType == Act.Framework.Database.FieldDataType.Image)
                 {
                     try
                     {
-                        System.Drawing.Image anImage = ar.GetValue(aContact) as System.Drawing.Image;
+                        System.Drawing.Image anImage = fd.GetValue(aContact) as System.Drawing.Image;
                         if (anImage == null)
                             return "";
                         
                         if (anImage.Size.IsEmpty == false)
                         {
                             // the pictures are saved in the app folder.
-                            string path = GetAppPath() + "\\" + ar.DisplayName + ".jpg";
+                            string path = GetAppPath() + "\\" + fd.DisplayName + ".jpg";
 
                             result = path;
 
@@ -772,9 +772,9 @@ namespace CS_ACTXNet2006
                 }
                 else
                 {
-                    object eventValue = ar.GetValue(aContact);
-                    if (eventValue != null)
-                        return eventValue.ToString();
+                    object fieldValue = fd.GetValue(aContact);
+                    if (fieldValue != null)
+                        return fieldValue.ToString();
                     else
                         return "";
                 }
@@ -794,7 +794,7 @@ namespace CS_ACTXNet2006
             Act.Framework.Groups.GroupFieldDescriptor[] ar = null;
             
             Act.Framework.Groups.GroupFieldDescriptor gfd = null;
-            object eventValue;
+            object fieldValue;
             string schemaName;
             
             if (sField == null)
@@ -836,15 +836,15 @@ namespace CS_ACTXNet2006
                 
                 gfd = ACTAPP.ActFramework.Groups.GetGroupFieldDescriptor(sTable + "." + sField);
                 adt = gfd.ACTFieldType;
-                eventValue = gfd.GetValue(aGroup);
+                fieldValue = gfd.GetValue(aGroup);
                 
                 if (adt == Act.Framework.Database.FieldDataType.File)			// file type is a string type
                 {
-                    retVal = eventValue as string;
+                    retVal = fieldValue as string;
                 }
                 else
                 {
-                    retVal = System.Convert.ToString(eventValue);
+                    retVal = System.Convert.ToString(fieldValue);
                 }
             }
             catch(System.Exception)
@@ -859,7 +859,7 @@ namespace CS_ACTXNet2006
             Act.Framework.Companies.CompanyFieldDescriptor[] ar = null;
             
             Act.Framework.Companies.CompanyFieldDescriptor cfd = null;
-            object eventValue;
+            object fieldValue;
             string schemaName;
             
             if (sField == null)
@@ -905,16 +905,16 @@ namespace CS_ACTXNet2006
                 string cmpname = aCompany.Name;
                 
                 cfd = ACTAPP.ActFramework.Companies.GetCompanyFieldDescriptor(sTable + "." + sField);
-                eventValue = cfd.GetValue(aCompany);
+                fieldValue = cfd.GetValue(aCompany);
                 adt = cfd.ACTFieldType;
                 
                 if (adt == Act.Framework.Database.FieldDataType.File)			// file type is a string type
                 {
-                    retVal = eventValue as string;
+                    retVal = fieldValue as string;
                 }
                 else
                 {
-                    retVal = System.Convert.ToString(eventValue);
+                    retVal = System.Convert.ToString(fieldValue);
                 }
             }
             catch(System.Exception)

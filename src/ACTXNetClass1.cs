@@ -122,7 +122,7 @@ namespace CS_ACTXNet2006
             GroupFieldDescriptor fieldG = null;
             CompanyFieldDescriptor fieldO = null;
 
-            Act.Framework.Database.FieldDataType dateType;
+            Act.Framework.Database.FieldDataType fieldType;
             SafeDebugWriteln("AddDocToDocumentTab " + sDocFN + ", " + sDisplay + ", " + sTable + "\r\n");
 
             if (ACTAPP == null) return;
@@ -135,8 +135,8 @@ namespace CS_ACTXNet2006
             GroupList Gl = null;
             Company aCompany = ACTAPPState.CurrentCompany;
             CompanyList Cl = null;
-            Guid[] Tips;
-            Tips = new Guid[1];
+            Guid[] anIDArray;
+            anIDArray = new Guid[1];
 
 
             try
@@ -148,8 +148,8 @@ namespace CS_ACTXNet2006
                         // The ID goes through a string and back to a Guid to fill the one-element
                         // array that GetCompaniesByID takes. The resulting list ties the history
                         // to exactly this one company.
-                        Tips[0] = new Guid(sID);
-                        Cl = ACTAPP.ActFramework.Companies.GetCompaniesByID(null, Tips);
+                        anIDArray[0] = new Guid(sID);
+                        Cl = ACTAPP.ActFramework.Companies.GetCompaniesByID(null, anIDArray);
 
                         if (sDisplay == "PARefs")
                         {
@@ -177,7 +177,7 @@ namespace CS_ACTXNet2006
                                 fieldO = ACTAPP.ActFramework.Companies.GetCompanyFieldDescriptor(RecordField as string, true);
                             }
                             if (fieldO == null) return;
-                            dateType = fieldO.ACTFieldType;
+                            fieldType = fieldO.ACTFieldType;
 
                             currentValue = fieldO.GetValue(aCompany) as string;
                             // An empty or unset field takes the bare file name, a filled one is
@@ -199,8 +199,8 @@ namespace CS_ACTXNet2006
                         break;
                     case "TBL_GROUP":
                         sID = aGroup.ID.ToString();
-                        Tips[0] = new Guid(sID);
-                        Gl = ACTAPP.ActFramework.Groups.GetGroupsByID(null, Tips);
+                        anIDArray[0] = new Guid(sID);
+                        Gl = ACTAPP.ActFramework.Groups.GetGroupsByID(null, anIDArray);
 
                         if (sDisplay == "PARefs")
                         {
@@ -223,7 +223,7 @@ namespace CS_ACTXNet2006
                                 fieldG = ACTAPP.ActFramework.Groups.GetGroupFieldDescriptor(RecordField as string, true);
                             }
                             if (fieldG == null) return;
-                            dateType = fieldG.ACTFieldType;
+                            fieldType = fieldG.ACTFieldType;
 
                             currentValue = fieldG.GetValue(aGroup) as string;
                             currentValue = string.IsNullOrEmpty(currentValue) ? sDocFN : currentValue + ";" + sDocFN;
@@ -279,7 +279,7 @@ namespace CS_ACTXNet2006
                                 }
                             }
                             if (fieldC == null) return;
-                            dateType = fieldC.ACTFieldType; 
+                            fieldType = fieldC.ACTFieldType; 
 
                             currentValue = fieldC.GetValue(aContact) as string;
                             // An empty or unset field takes the bare file name, and a filled one
@@ -340,7 +340,7 @@ namespace CS_ACTXNet2006
             try 
             {
                 // And also attach the event handler for the new history event
-                ACTAPP.ActFramework.Histories.CreateHistoryComplete += new Act.Framework.Histories.HistoryManager.CreateHistoryCompleteDelegate(HistroyCompleted);
+                ACTAPP.ActFramework.Histories.CreateHistoryComplete += new Act.Framework.Histories.HistoryManager.CreateHistoryCompleteDelegate(HistoryCompleted);
                 // Setting this flag asks for the field lists to be reloaded on the next use after
                 // logon.
                 bReloadFields = true;
@@ -553,7 +553,7 @@ namespace CS_ACTXNet2006
         /// for the current contact. A history with no contacts sends NewHistory with an empty
         /// contact ID.
         /// </summary>
-        private void HistroyCompleted(Act.Framework.Histories.History history)
+        private void HistoryCompleted(Act.Framework.Histories.History history)
         {
             try
             {
@@ -635,7 +635,7 @@ namespace CS_ACTXNet2006
             SafeDebugWriteln("SetCDat " + "\r\n");
             ContactFieldDescriptor cField;
             Contact C;
-            Guid[] Tips;
+            Guid[] anIDArray;
             ContactList cCl;
 
             object RecordField, RecordValue;
@@ -650,7 +650,7 @@ namespace CS_ACTXNet2006
                 return SetCompanyData(sID, sTable, sField, sValue);
             
             cField = null;
-            Tips = new Guid[1];
+            anIDArray = new Guid[1];
             cCl = null;
 
             RecordField = sTable + "." + sField;
@@ -677,8 +677,8 @@ namespace CS_ACTXNet2006
             if (sID != null)
             {
                 // A malformed sID returns -1.
-                if (!Guid.TryParse(sID, out Tips[0])) return -1;
-                cCl = ACTAPP.ActFramework.Contacts.GetContactsByID(null, Tips);
+                if (!Guid.TryParse(sID, out anIDArray[0])) return -1;
+                cCl = ACTAPP.ActFramework.Contacts.GetContactsByID(null, anIDArray);
                 if (cCl.Count > 0)
                     C = cCl[0];
                 else
@@ -813,13 +813,13 @@ namespace CS_ACTXNet2006
 
             ContactFieldDescriptor cField = null;
             Contact C;
-            Guid[] Tips;
-            Tips = new Guid[1];
+            Guid[] anIDArray;
+            anIDArray = new Guid[1];
             ContactList cCl;
 
             if (ACTAPPState == null) return 0;
             C = ACTAPPState.CurrentContact;
-            Tips = new Guid[1];
+            anIDArray = new Guid[1];
 
             string sName = "", sDisplayName = "", sAlias = "";
             object RecordField = null;
@@ -854,8 +854,8 @@ namespace CS_ACTXNet2006
             User um = null;
             Contact C;
             ContactList cCl = null;
-            Guid[] Tips;
-            Tips = new Guid[1];
+            Guid[] anIDArray;
+            anIDArray = new Guid[1];
 
             Note n;
             Act.Framework.Notes.NoteType noteType = null;
@@ -917,8 +917,8 @@ namespace CS_ACTXNet2006
                         }
                         else
                         {
-                            Tips[0] = new Guid(sID);
-                            cCl = ACTAPP.ActFramework.Contacts.GetContactsByID(null, Tips);
+                            anIDArray[0] = new Guid(sID);
+                            cCl = ACTAPP.ActFramework.Contacts.GetContactsByID(null, anIDArray);
                             if (cCl.Count > 0)
                                 C = cCl[0];
                             else
