@@ -57,15 +57,12 @@ namespace CS_ACTXNet2006
                     sFullName = c.FullName;
                     if (sFullName != null && sFullName.Length > 0 )
                     {
-                        Role[] r = new Role[1];
-                        Status s = Status.Current; 
                         try
                         {
-                            r[0] = ACTAPP.ActFramework.CurrentUser.Role;
                             // The new user takes the contact's full name, a random password that
                             // no one is told, the current user's role and Current status. Any
                             // exception from CreateUser is swallowed and leaves usrACT null.
-                            usrACT = (User)ACTAPP.ActFramework.Users.CreateUser(c.FullName, Guid.NewGuid().ToString(), r[0], c, s, false, false);
+                            usrACT = (User)ACTAPP.ActFramework.Users.CreateUser(c.FullName, Guid.NewGuid().ToString(), ACTAPP.ActFramework.CurrentUser.Role, c, Status.Current, false, false);
                         }
                         catch (Exception)
                         {
@@ -143,7 +140,7 @@ namespace CS_ACTXNet2006
                         SafeDebugWriteln("GetOpportunityList EXCEPT: " + ex.ToString() + "\r\n");
                     }
                     int nn = 0;
-                    if (oppsFound != null) nn = ((DataList<IData>)oppsFound).Count;
+                    if (oppsFound != null) nn = oppsFound.Count;
                 }
              }
           
@@ -206,7 +203,7 @@ namespace CS_ACTXNet2006
                             SafeDebugWriteln("CreateOpportunity EXCEPT: " + ex.ToString() + "\r\n");
                         }
                         int nn = 0;
-                        if (oppsFound != null) nn = ((DataList<IData>)oppsFound).Count;
+                        if (oppsFound != null) nn = oppsFound.Count;
                     }
                 }
             
@@ -256,7 +253,7 @@ namespace CS_ACTXNet2006
                     string foundID = "";
                     if (opps != null)
                     {
-                        ncnt = ((DataList<IData>)opps).Count;
+                        ncnt = opps.Count;
                         for (kndx = 0; kndx < ncnt; kndx++)
                         {
                             if (opps[kndx].Name == sName)
@@ -370,7 +367,7 @@ namespace CS_ACTXNet2006
                         sids [0] = new Guid (sID);
                         CompanyList cpys = ACTAPP.ActFramework.Companies.GetCompaniesByID(null, sids);
                         // An ID that matches no company gives 0.
-                        if (((DataList<IData>)cpys).Count > 0) cpy = cpys [0]; else return 0;
+                        if (cpys.Count > 0) cpy = cpys [0]; else return 0;
                     }
                     else
                     {
@@ -391,7 +388,7 @@ namespace CS_ACTXNet2006
                     {
                         sids [0] = new Guid (sID);
                         GroupList gs = ACTAPP.ActFramework.Groups.GetGroupsByID(null, sids);
-                        if (((DataList<IData>)gs).Count > 0) g = gs [0]; else return 0;
+                        if (gs.Count > 0) g = gs [0]; else return 0;
                     }
                     else
                     {
@@ -412,7 +409,7 @@ namespace CS_ACTXNet2006
                     {
                         sids [0] = new Guid (sID);
                         ContactList cs = ACTAPP.ActFramework.Contacts.GetContactsByID (null, sids);
-                        if (((DataList<IData>)cs).Count > 0) c = cs [0]; else return 0;
+                        if (cs.Count > 0) c = cs [0]; else return 0;
                     }
                     else
                     {
@@ -470,7 +467,7 @@ namespace CS_ACTXNet2006
                         {
                             sids [0] = new Guid (sID);
                             CompanyList cpys = ACTAPP.ActFramework.Companies.GetCompaniesByID(null, sids);
-                            if (((DataList<IData>)cpys).Count > 0) cpy = cpys [0]; else return "";
+                            if (cpys.Count > 0) cpy = cpys [0]; else return "";
                         }
                         else
                         {
@@ -490,7 +487,7 @@ namespace CS_ACTXNet2006
                         {
                             sids [0] = new Guid (sID);
                             GroupList gs = ACTAPP.ActFramework.Groups.GetGroupsByID(null, sids);
-                            if (((DataList<IData>)gs).Count > 0) g = gs [0]; else return "";
+                            if (gs.Count > 0) g = gs [0]; else return "";
                         }
                         else
                         {
@@ -509,7 +506,7 @@ namespace CS_ACTXNet2006
                         {
                             sids [0] = new Guid (sID);
                             ContactList cs = ACTAPP.ActFramework.Contacts.GetContactsByID (null, sids);
-                            if (((DataList<IData>)cs).Count > 0) c = cs [0]; else return "";
+                            if (cs.Count > 0) c = cs [0]; else return "";
                         }
                         else
                         {
@@ -579,17 +576,14 @@ namespace CS_ACTXNet2006
                 case "Private"              : retStr = act1.IsPrivate.ToString();             break;
                 case "Recurring"            : retStr = act1.IsRecurringEvent.ToString();             break;
                 case "Timeless"             : retStr = act1.IsTimeless.ToString();             break;
-                case "Lead Minutes"         : int ia = act1.LeadMinutes ;
-                    retStr = ia.ToString();             break;
+                case "Lead Minutes"         : retStr = act1.LeadMinutes.ToString();             break;
                 // "Due In", "Time" and "Date" all return the full start date-time string.
                 case "Time"                 : retStr = act1.StartTime.ToString(); break;
                 case "Date"                 : retStr = act1.StartTime.ToString(); break;
-                case "Recur Day"              : int rday = act1.RecurDay; 
-                    retStr = rday.ToString(); break;
+                case "Recur Day"              : retStr = act1.RecurDay.ToString(); break;
                 case "Recur Day Type"           : retStr = act1.RecurDayType.ToString(); break;
                 case "Recur End Date"              : retStr = act1.RecurEndDate.ToString(); break;
-                case "Recur Frequency"              :  int freq = act1.RecurFreq; 
-                    retStr = freq.ToString(); break;
+                case "Recur Frequency"              : retStr = act1.RecurFreq.ToString(); break;
                 case "Scheduled With"      : retStr = act1.ScheduledWith.ToString(); break;
                 case "Scheduled By"        : retStr = act1.ScheduledBy.ToString(); break;
                 case "Scheduled For"      : retStr = act1.ScheduledFor.ToString(); break;

@@ -9,8 +9,6 @@ namespace CS_ACTXNet2006
         public int AddHistory(string sTable, string sDate, string sText, string sFN, string sID, string sRM_ID)
         {
             // return codes are ignored
-            int rc;
-            rc = 0;
             Object recordID;
             Act.Framework.Users.User aUser = null;
             
@@ -175,7 +173,7 @@ namespace CS_ACTXNet2006
                 SafeDebugWriteln("Except AddHistory: " + ex.Message + "\r\n");
             }
             
-            return rc;
+            return 0;
         }
         
         public int AddHistoryx(string sTable, string sDate, string sText, string sFN, string sID)
@@ -391,8 +389,7 @@ namespace CS_ACTXNet2006
             int _i;
             DateTime _dt;
             
-            object n = sTable + "." + sField;
-            object o = sValue;
+            string RecordField = sTable + "." + sField;
             
             if (sField == null)
                 return -1;
@@ -442,32 +439,32 @@ namespace CS_ACTXNet2006
             
             try
             {
-                gfd = ACTAPP.ActFramework.Groups.GetGroupFieldDescriptor(n as string);
+                gfd = ACTAPP.ActFramework.Groups.GetGroupFieldDescriptor(RecordField);
                 
                 switch (gfd.ACTFieldType)
                 {
                     case Act.Framework.Database.FieldDataType.MonetaryNumber:
-                        _d = System.Convert.ToDecimal(o);
+                        _d = System.Convert.ToDecimal(sValue);
                         gfd.SetValue(aGroup, _d);
                         break;
                     case Act.Framework.Database.FieldDataType.IntegerNumber:
-                        _i = System.Convert.ToInt32(o);
+                        _i = System.Convert.ToInt32(sValue);
                         gfd.SetValue(aGroup, _i);
                         break;
                     case Act.Framework.Database.FieldDataType.NormalDate:
-                        _dt = System.Convert.ToDateTime(o);
+                        _dt = System.Convert.ToDateTime(sValue);
                         gfd.SetValue(aGroup, _dt);
                         break;
                     case Act.Framework.Database.FieldDataType.DateTime:
-                        _dt = System.Convert.ToDateTime(o);
+                        _dt = System.Convert.ToDateTime(sValue);
                         gfd.SetValue(aGroup, _dt);
                         break;
                     case Act.Framework.Database.FieldDataType.Timestamp:
-                        _dt = System.Convert.ToDateTime(o);
+                        _dt = System.Convert.ToDateTime(sValue);
                         gfd.SetValue(aGroup, _dt);
                         break;
                     default:
-                        gfd.SetValue(aGroup, o);
+                        gfd.SetValue(aGroup, sValue);
                         break;
                 }
 
@@ -488,9 +485,8 @@ namespace CS_ACTXNet2006
             Guid[] anIDArray = new Guid[1];
             Act.Framework.Companies.CompanyList cl = null;
             
-            object n = sTable + "." + sField;
+            string RecordField = sTable + "." + sField;
             
-            object o = sValue;
             Act.Framework.Contacts.ContactList cli;
             
             if ((sField == null) || (sField.Length <=0))
@@ -565,7 +561,7 @@ namespace CS_ACTXNet2006
                     #region  fall back to the schema name
                     try
                     {
-                        cfd = ACTAPP.ActFramework.Companies.GetCompanyFieldDescriptor(n as string, true);
+                        cfd = ACTAPP.ActFramework.Companies.GetCompanyFieldDescriptor(RecordField, true);
                     }
                     catch
                     {
@@ -583,37 +579,37 @@ namespace CS_ACTXNet2006
                     {
                         case Act.Framework.Database.FieldDataType.MonetaryNumber:
                             decimal _d;
-                            _d = System.Convert.ToDecimal(o);
+                            _d = System.Convert.ToDecimal(sValue);
                             cfd.SetValue(aCompany, _d);
                             break;
                         case Act.Framework.Database.FieldDataType.IntegerNumber:
                             int _i;
-                            _i = System.Convert.ToInt32(o);
+                            _i = System.Convert.ToInt32(sValue);
                             cfd.SetValue(aCompany, _i);
                             break;
                         case Act.Framework.Database.FieldDataType.NormalDate:
                             DateTime _dt;
-                            _dt = System.Convert.ToDateTime(o);
+                            _dt = System.Convert.ToDateTime(sValue);
                             cfd.SetValue(aCompany, _dt);
                             break;
                         case Act.Framework.Database.FieldDataType.DateTime:
-                            _dt = System.Convert.ToDateTime(o);
+                            _dt = System.Convert.ToDateTime(sValue);
                             cfd.SetValue(aCompany, _dt);
                             break;
                         case Act.Framework.Database.FieldDataType.Timestamp:
                             DateTime _date;
                             _date = DateTime.Now;
-                            if (o != null)
-                                _date = System.Convert.ToDateTime(o);
+                            if (sValue != null)
+                                _date = System.Convert.ToDateTime(sValue);
                             cfd.SetValue(aCompany, _date);
                             break;
                         case Act.Framework.Database.FieldDataType.MultilineText:
                             string _s;
-                            _s = System.Convert.ToString(o);
+                            _s = sValue ?? "";
                             cfd.SetValue(aCompany, _s);
                             break;
                         default:
-                            cfd.SetValue(aCompany, o);
+                            cfd.SetValue(aCompany, sValue);
                             break;
                     }
                     aCompany.Update();
@@ -691,7 +687,7 @@ namespace CS_ACTXNet2006
             if (sField == null)
                 return "";
             
-            object n = sTable + "." + sField;
+            string RecordField = sTable + "." + sField;
 
             string result = "";
             
@@ -729,7 +725,7 @@ namespace CS_ACTXNet2006
                 
                 try
                 {	// try to use only the native name to start with
-                    fd = ACTAPP.ActFramework.Contacts.GetContactFieldDescriptor(n as string, true);
+                    fd = ACTAPP.ActFramework.Contacts.GetContactFieldDescriptor(RecordField, true);
                 }
                 catch
                 {

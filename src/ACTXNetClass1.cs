@@ -112,12 +112,10 @@ namespace CS_ACTXNet2006
         /// </summary>
         public void AddDocToDocumentTab(string sDocFN, string sDisplay, string sTable)
         {
-            string sFN = sDocFN;
-            string sDispName = sDisplay;
             string currentValue = "";
             string sID = "";
 
-            object RecordField = "TBL_CONTACT.";
+            string RecordField = "TBL_CONTACT.";
             ContactFieldDescriptor fieldC = null;
             GroupFieldDescriptor fieldG = null;
             CompanyFieldDescriptor fieldO = null;
@@ -161,7 +159,7 @@ namespace CS_ACTXNet2006
                             fieldO = null;
                             try
                             {
-                                fieldO = ACTAPP.ActFramework.Companies.GetCompanyFieldDescriptor(RecordField as string, true);
+                                fieldO = ACTAPP.ActFramework.Companies.GetCompanyFieldDescriptor(RecordField, true);
                             }
                             catch (Exception ex)
                             {
@@ -174,7 +172,7 @@ namespace CS_ACTXNet2006
                             {
                                 AddMemoFieldToTable(sTable);
                                 RecordField = sTable + "." + sCompanyPicRefsField;
-                                fieldO = ACTAPP.ActFramework.Companies.GetCompanyFieldDescriptor(RecordField as string, true);
+                                fieldO = ACTAPP.ActFramework.Companies.GetCompanyFieldDescriptor(RecordField, true);
                             }
                             if (fieldO == null) return;
                             fieldType = fieldO.ACTFieldType;
@@ -187,13 +185,13 @@ namespace CS_ACTXNet2006
                         }
                         else
                         {
-                            Attachment a = ACTAPP.ActFramework.SupplementalFileManager.CreateAttachment(AttachmentMate.File, sFN, sDispName, false);
+                            Attachment a = ACTAPP.ActFramework.SupplementalFileManager.CreateAttachment(AttachmentMate.File, sDocFN, sDisplay, false);
                             // The company list goes in the third argument position and the group
                             // list is null. The group branch below passes them the other way
                             // round.
                             History h = ACTAPP.ActFramework.Histories.CreateHistory(null, null, Cl, Guid.Empty,
                                 new HistoryType(SystemHistoryType.NoteFile), false, DateTime.Now, DateTime.Now,
-                                sFN, string.Empty, a, Guid.Empty, Guid.Empty);
+                                sDocFN, string.Empty, a, Guid.Empty, Guid.Empty);
                             aCompany.Update();
                         }
                         break;
@@ -210,7 +208,7 @@ namespace CS_ACTXNet2006
                             fieldG = null;
                             try
                             {
-                                fieldG = ACTAPP.ActFramework.Groups.GetGroupFieldDescriptor(RecordField as string, true);
+                                fieldG = ACTAPP.ActFramework.Groups.GetGroupFieldDescriptor(RecordField, true);
                             }
                             catch (Exception ex)
                             {
@@ -220,7 +218,7 @@ namespace CS_ACTXNet2006
                             {
                                 AddMemoFieldToTable(sTable);
                                 RecordField = sTable + "." + sGroupPicRefsField;
-                                fieldG = ACTAPP.ActFramework.Groups.GetGroupFieldDescriptor(RecordField as string, true);
+                                fieldG = ACTAPP.ActFramework.Groups.GetGroupFieldDescriptor(RecordField, true);
                             }
                             if (fieldG == null) return;
                             fieldType = fieldG.ACTFieldType;
@@ -231,10 +229,10 @@ namespace CS_ACTXNet2006
                         }
                         else
                         {
-                            Attachment a = ACTAPP.ActFramework.SupplementalFileManager.CreateAttachment(AttachmentMate.File, sFN, sDispName, false);
+                            Attachment a = ACTAPP.ActFramework.SupplementalFileManager.CreateAttachment(AttachmentMate.File, sDocFN, sDisplay, false);
                             History h = ACTAPP.ActFramework.Histories.CreateHistory(null, Gl, null, Guid.Empty,
                                 new HistoryType(SystemHistoryType.NoteFile), false, DateTime.Now, DateTime.Now,
-                                sFN, string.Empty, a);
+                                sDocFN, string.Empty, a);
                             aGroup.Update();
                         }
                         break;
@@ -256,11 +254,11 @@ namespace CS_ACTXNet2006
                             fieldC = null;
                             try
                             {
-                                fieldC = ACTAPP.ActFramework.Contacts.GetContactFieldDescriptor(RecordField as string, true);
+                                fieldC = ACTAPP.ActFramework.Contacts.GetContactFieldDescriptor(RecordField, true);
                             }
                             catch (Exception ex)
                             {
-                                string[] sa = { "Except: GetContactFieldDescriptor", RecordField as string, ", ", ex.ToString(), "\r\n" };
+                                string[] sa = { "Except: GetContactFieldDescriptor", RecordField, ", ", ex.ToString(), "\r\n" };
                                 SafeDebugWriteln(String.Concat(sa));
                             }
                             if (fieldC == null)
@@ -270,11 +268,11 @@ namespace CS_ACTXNet2006
                                 RecordField = sTable + "." + sContactPicRefsField;
                                 try
                                 {
-                                    fieldC = ACTAPP.ActFramework.Contacts.GetContactFieldDescriptor(RecordField as string, true);
+                                    fieldC = ACTAPP.ActFramework.Contacts.GetContactFieldDescriptor(RecordField, true);
                                 }
                                 catch (Exception ex)
                                 {
-                                    string[] sa = { "Except: GetContactFieldDescriptor2", RecordField as string, ", ", ex.ToString(), "\r\n" };
+                                    string[] sa = { "Except: GetContactFieldDescriptor2", RecordField, ", ", ex.ToString(), "\r\n" };
                                     SafeDebugWriteln(String.Concat(sa));
                                 }
                             }
@@ -293,12 +291,12 @@ namespace CS_ACTXNet2006
                         else
                         {
                             SafeDebugWriteln("AddDocToDocumentTab CreateAttach" + "\r\n");
-                            Attachment a = ACTAPP.ActFramework.SupplementalFileManager.CreateAttachment(AttachmentMate.File, sFN, sDispName, false);
+                            Attachment a = ACTAPP.ActFramework.SupplementalFileManager.CreateAttachment(AttachmentMate.File, sDocFN, sDisplay, false);
                             SafeDebugWriteln("AddDocToDocumentTab CreateHistory" + "\r\n");
                             ACTAPP.ActFramework.Histories.CreateHistory(
                                 ACTAPP.ActFramework.Contacts.GetContactAsContactList(aContact), Guid.Empty,
                                 new HistoryType(SystemHistoryType.NoteFile), false, DateTime.Now, DateTime.Now,
-                                sFN, string.Empty, a);
+                                sDocFN, string.Empty, a);
                             SafeDebugWriteln("AddDocToDocumentTab Update" + "\r\n");
                             aContact.Update();
                         }
@@ -638,7 +636,7 @@ namespace CS_ACTXNet2006
             Guid[] anIDArray;
             ContactList cCl;
 
-            object RecordField, RecordValue;
+            string RecordField;
 
             if (ACTAPPState == null) return 0;
             
@@ -654,7 +652,6 @@ namespace CS_ACTXNet2006
             cCl = null;
 
             RecordField = sTable + "." + sField;
-            RecordValue = sValue;
 
 
             Act.Framework.Notes.NoteType noteType;
@@ -715,7 +712,7 @@ namespace CS_ACTXNet2006
                 {
                     try
                     {
-                        cField = ACTAPP.ActFramework.Contacts.GetContactFieldDescriptor(RecordField as string, true);
+                        cField = ACTAPP.ActFramework.Contacts.GetContactFieldDescriptor(RecordField, true);
 
                     }
                     catch
@@ -743,57 +740,57 @@ namespace CS_ACTXNet2006
                     switch (cField.ACTFieldType)
                     {
                         case Act.Framework.Database.FieldDataType.Currency:
-                            decimal dCurrencyValue = Convert.ToDecimal(RecordValue);
+                            decimal dCurrencyValue = Convert.ToDecimal(sValue);
                             cField.SetValue(C, dCurrencyValue);
                             break;
                         case Act.Framework.Database.FieldDataType.Decimal:
-                            decimal dDecimalValue = Convert.ToDecimal(RecordValue);
+                            decimal dDecimalValue = Convert.ToDecimal(sValue);
                             cField.SetValue(C, dDecimalValue);
                             break;
                         case Act.Framework.Database.FieldDataType.Integer:
-                            int dIntValue = Convert.ToInt32(RecordValue);
+                            int dIntValue = Convert.ToInt32(sValue);
                             cField.SetValue(C, dIntValue);
                             break;
                         case Act.Framework.Database.FieldDataType.SmallDateTime:
-                            DateTime smallDateTime = Convert.ToDateTime(RecordValue);
+                            DateTime smallDateTime = Convert.ToDateTime(sValue);
                             cField.SetValue(C, smallDateTime);
                             break;
                         case Act.Framework.Database.FieldDataType.DateTime:
                             // A null or empty sValue clears the field.
-                            if (string.IsNullOrEmpty(RecordValue as string))
+                            if (string.IsNullOrEmpty(sValue))
                                 cField.SetValue(C, "");
                             else
                             {
-                                DateTime dateTime = Convert.ToDateTime(RecordValue);
+                                DateTime dateTime = Convert.ToDateTime(sValue);
                                 cField.SetValue(C, dateTime);
                             }
                             break;
                         case Act.Framework.Database.FieldDataType.Date:
-                            if (string.IsNullOrEmpty(RecordValue as string))
+                            if (string.IsNullOrEmpty(sValue))
                                 cField.SetValue(C, "");
                             else
                             {
-                                DateTime date = Convert.ToDateTime(RecordValue);
+                                DateTime date = Convert.ToDateTime(sValue);
                                 cField.SetValue(C, date);
                             }
                             break;
                         case Act.Framework.Database.FieldDataType.Bit:
-                            bool bit = Convert.ToBoolean(RecordValue);
+                            bool bit = Convert.ToBoolean(sValue);
                             cField.SetValue(C, bit);
                             break;
                         case Act.Framework.Database.FieldDataType.ACTImage:
-                            if (RecordValue == null)
+                            if (sValue == null)
                                 cField.SetValue(C, null);
                             else
                             {
                                 // For image fields, sValue is treated as a file path. The image
                                 // is read from the file's bytes, so the file is not kept locked.
-                                Image image = Image.FromStream(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(RecordValue as string)));
+                                Image image = Image.FromStream(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(sValue)));
                                 cField.SetValue(C, image);
                             }
                             break;
                         default:
-                            cField.SetValue(C, RecordValue);
+                            cField.SetValue(C, sValue);
                             break;
                     }
                 }
