@@ -318,7 +318,7 @@ namespace CS_ACTXNet2006
 
             catch (Exception ex) 
             {
-                SafeDebugWriteln("CreateOpportunityRecird EXCEPT: " + ex.ToString() + "\r\n");
+                SafeDebugWriteln("CreateOpportunityRecord EXCEPT: " + ex.ToString() + "\r\n");
             }
 
             return sOppID ;
@@ -398,8 +398,6 @@ namespace CS_ACTXNet2006
                     break;
                 default             :
                     Contact  c = null;
-                    // Only the contact branch treats an empty sID like a null one and uses the
-                    // current contact.
                     if (sID == null || sID.Length <= 0)
                     {
                         c = ACTAPPState.CurrentContact;
